@@ -62,7 +62,7 @@ public class TerreHaute : MonoBehaviour
 
 	private IEnumerator _Start()
 	{
-		// The object may be destroyed while its build waits in the queue.
+		// The object may be destroyed while its build waits in the queue or runs.
 		if (this == null) yield break;
 		currGen = name;
 		foreach (var _x in Enumerable.Range(0, jakito))
@@ -74,6 +74,7 @@ public class TerreHaute : MonoBehaviour
 				var y = _y - jakito / 2;
 				foreach (var _z in Enumerable.Range(0, jakito))
 				{
+					if (this == null) yield break;
 					var z = _z - jakito / 2;
 					try
 					{
@@ -110,9 +111,9 @@ public class TerreHaute : MonoBehaviour
 		}
 		try
 		{
-			// With no children no tween exists, so the sector object is never destroyed here.
-			if (lastTween == null) yield break;
-			lastTween.RunOnFinish(() => Destroy(this));
+			// With no children no tween exists, so the sector object is destroyed at once.
+			if (lastTween == null) { Destroy(gameObject); yield break; }
+			lastTween.RunOnFinish(() => Destroy(gameObject));
 		}
 		catch { }
 	}

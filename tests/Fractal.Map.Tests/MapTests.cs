@@ -137,5 +137,21 @@ namespace Fractal.Map.Tests
             Assert.Empty(TerreHaute.dropdick);
             Assert.Equal(0, seed.childCount);
         }
+
+        [Fact]
+        public void SectorsStillWaitingToBuildAreRemovedWhenThePlayerLeaves()
+        {
+            Load();
+            Steps(2);
+            var seed = TerreHaute.dropdick[Vector3Int.zero].transform;
+            while (seed.childCount < 216) Steps(1);
+            Steps(5);
+            Assert.Contains(TerreHaute.dropdick.Values, s => s.transform.childCount == 0);
+
+            player.transform.position = new Vector3(0, 0, 200);
+            Steps(300);
+            Assert.Empty(TerreHaute.dropdick);
+            Assert.Null(GameObject.Find("Constable(Clone)"));
+        }
     }
 }
