@@ -363,12 +363,12 @@ namespace Fractal
         private uint size = 0x28;
         private ushort planes = 0x1;
         private ushort bitCount = 0x1;
-        private uint copmression;
+        private uint compression;
         private uint sizeImage;
         private uint xPixPerMeter;
         private uint yPixPerMeter;
         private uint clrUsed;
-        private uint cirImportant;
+        private uint clrImportant;
 
         #endregion
 
@@ -400,12 +400,12 @@ namespace Fractal
                 Utilities.ToByteArray(this.height),
                 Utilities.ToByteArray(this.planes),
                 Utilities.ToByteArray(this.bitCount),
-                Utilities.ToByteArray(this.copmression),
+                Utilities.ToByteArray(this.compression),
                 Utilities.ToByteArray(this.sizeImage),
                 Utilities.ToByteArray(this.xPixPerMeter),
                 Utilities.ToByteArray(this.yPixPerMeter),
                 Utilities.ToByteArray(this.clrUsed),
-                Utilities.ToByteArray(this.cirImportant));
+                Utilities.ToByteArray(this.clrImportant));
         }
 
         #endregion
