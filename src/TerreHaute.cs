@@ -6,22 +6,23 @@ using UnityEngine;
 using Jevil.Tweening;
 
 /// <summary>
-/// One cube lattice of jakito^3 blocks (6^3 = 216) at spacing 4, keyed by its sector in dropdick.
+/// One cube lattice of blocksPerSide^3 blocks (6^3 = 216) at spacing 4, keyed by its sector in
+/// sectors.
 /// </summary>
 [RegisterTypeInIl2Cpp]
 public class TerreHaute : MonoBehaviour
 {
 	private static GameObject constable;
-	public static Dictionary<Vector3Int, TerreHaute> dropdick = new Dictionary<Vector3Int, TerreHaute>();
+	public static Dictionary<Vector3Int, TerreHaute> sectors = new Dictionary<Vector3Int, TerreHaute>();
 	private List<GameObject> children = new List<GameObject>(18);
-	private const int jakito = 6;
+	private const int blocksPerSide = 6;
 	private static string currGen;
 	/// <summary>
 	/// Shared queue so only one sector builds at a time; Starter drains it in order.
 	/// </summary>
 	private static Queue<IEnumerator> starts = new Queue<IEnumerator>();
 
-	private bool dungeon, despawning;
+	private bool built, despawning;
 	public Vector3Int sector { get; set; }
 	public bool quickGen { get; set; }
 
@@ -54,9 +55,9 @@ public class TerreHaute : MonoBehaviour
 			}
 		}
 
-		// A sector spans jakito*4 = 24 units, so sector (1,0,0) sits at x = 24.
-		transform.position = sector * jakito * 4;
-		dropdick[sector] = this;
+		// A sector spans blocksPerSide*4 = 24 units, so sector (1,0,0) sits at x = 24.
+		transform.position = sector * blocksPerSide * 4;
+		sectors[sector] = this;
 		starts.Enqueue(_Start());
 	}
 
@@ -65,17 +66,17 @@ public class TerreHaute : MonoBehaviour
 		// The object may be destroyed while its build waits in the queue or runs.
 		if (this == null) yield break;
 		currGen = name;
-		foreach (var _x in Enumerable.Range(0, jakito))
+		foreach (var _x in Enumerable.Range(0, blocksPerSide))
 		{
 			// Offsets run -3..2, centring the lattice on the sector origin.
-			var x = _x - jakito / 2;
-			foreach (var _y in Enumerable.Range(0, jakito))
+			var x = _x - blocksPerSide / 2;
+			foreach (var _y in Enumerable.Range(0, blocksPerSide))
 			{
-				var y = _y - jakito / 2;
-				foreach (var _z in Enumerable.Range(0, jakito))
+				var y = _y - blocksPerSide / 2;
+				foreach (var _z in Enumerable.Range(0, blocksPerSide))
 				{
 					if (this == null) yield break;
-					var z = _z - jakito / 2;
+					var z = _z - blocksPerSide / 2;
 					try
 					{
 						var go = Instantiate(constable);
@@ -92,10 +93,10 @@ public class TerreHaute : MonoBehaviour
 				if (quickGen) yield return null;
 			}
 		}
-		dungeon = true;
+		built = true;
 	}
 
-	private System.Collections.IEnumerator Destroy()
+	private IEnumerator Destroy()
 	{
 		despawning = true;
 		ScaleTween lastTween = null;
@@ -120,7 +121,7 @@ public class TerreHaute : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		dropdick.Remove(sector);
+		sectors.Remove(sector);
 	}
 
 	private void Update()
@@ -136,7 +137,7 @@ public class TerreHaute : MonoBehaviour
 
 		// Within 9 units of a finished sector, its 26 neighbours are requested; existing keys are
 		// skipped.
-		if (dungeon && dist < 2 * 4 + 1)
+		if (built && dist < 2 * 4 + 1)
 		{
 			MelonCoroutines.Start(CreateNeighbors());
 		}
@@ -153,11 +154,11 @@ public class TerreHaute : MonoBehaviour
 				{
 					var offset = new Vector3Int(X, Y, Z);
 					var toCheck = sector + offset;
-					if (!dropdick.ContainsKey(toCheck))
+					if (!sectors.ContainsKey(toCheck))
 					{
-						var k = new GameObject(toCheck.ToString() + " theres a ghost. in my home. but its better than being alone.");
-						var ind = k.AddComponent<TerreHaute>();
-						ind.sector = toCheck;
+						var sectorObject = new GameObject(toCheck.ToString() + " theres a ghost. in my home. but its better than being alone.");
+						var neighbor = sectorObject.AddComponent<TerreHaute>();
+						neighbor.sector = toCheck;
 					}
 					yield return null;
 				}

@@ -38,7 +38,7 @@ for (int frame = 1; frame <= 3000; frame++)
 	if (frame > 1000) player.transform.position += new Vector3(0.05f, 0, 0);
 	Engine.Step();
 	if (frame % 250 == 0)
-		Console.WriteLine($"Frame {frame}: player at {player.transform.position}, {TerreHaute.dropdick.Count} sectors, {TerreHaute.dropdick.Values.Sum(s => s.transform.childCount)} cubes, x from {TerreHaute.dropdick.Keys.Min(k => k.x)} to {TerreHaute.dropdick.Keys.Max(k => k.x)}");
+		Console.WriteLine($"Frame {frame}: player at {player.transform.position}, {TerreHaute.sectors.Count} sectors, {TerreHaute.sectors.Values.Sum(s => s.transform.childCount)} cubes, x from {TerreHaute.sectors.Keys.Min(k => k.x)} to {TerreHaute.sectors.Keys.Max(k => k.x)}");
 }
 
 UnityEngine.Object.Destroy(map);

@@ -93,7 +93,7 @@ namespace Fractal.Map.Tests
                 Assert.Same(skyTexture, sky.mainTexture);
                 Assert.Contains("i am going to buy 10000 smoke detectors do not ask me why.pngdoesnt exist!", log.ToString());
                 Assert.Null(Chattanooga.LoadPNG(Path.Combine(folder, "none.png")));
-                Assert.Equal(Vector3.zero, TerreHaute.dropdick[Vector3Int.zero].transform.position);
+                Assert.Equal(Vector3.zero, TerreHaute.sectors[Vector3Int.zero].transform.position);
             }
             finally
             {
@@ -109,32 +109,32 @@ namespace Fractal.Map.Tests
         {
             Load();
             Steps(2);
-            var seed = TerreHaute.dropdick[Vector3Int.zero].transform;
+            var seed = TerreHaute.sectors[Vector3Int.zero].transform;
 
             // The player stands at the seed's centre, yet no neighbour comes before it is finished.
             int frames = 0;
             while (seed.childCount < 216) frames += Steps(1);
             Assert.Equal(36, frames);
-            Assert.Single(TerreHaute.dropdick);
+            Assert.Single(TerreHaute.sectors);
             var offsets = Enumerable.Range(-3, 6).Select(i => i * 4f).ToArray();
             var expected = from x in offsets from y in offsets from z in offsets select new Vector3(x, y, z);
             Assert.Equal(expected.OrderBy(v => v.ToString()), Children(seed).Select(c => c.position).OrderBy(v => v.ToString()));
 
             // Each neighbour then builds only after the one before it is done.
-            while (TerreHaute.dropdick.Count < 27 || TerreHaute.dropdick.Values.Any(s => s.transform.childCount < 216))
+            while (TerreHaute.sectors.Count < 27 || TerreHaute.sectors.Values.Any(s => s.transform.childCount < 216))
             {
                 frames += Steps(1);
-                Assert.True(TerreHaute.dropdick.Values.Count(s => s.transform.childCount % 216 != 0) <= 1);
+                Assert.True(TerreHaute.sectors.Values.Count(s => s.transform.childCount % 216 != 0) <= 1);
             }
             var around = new[] { -1, 0, 1 };
-            Assert.True((from x in around from y in around from z in around select new Vector3Int(x, y, z)).ToHashSet().SetEquals(TerreHaute.dropdick.Keys));
+            Assert.True((from x in around from y in around from z in around select new Vector3Int(x, y, z)).ToHashSet().SetEquals(TerreHaute.sectors.Keys));
             Assert.All(Children(seed), c => Assert.Equal(Vector3.one, c.localScale));
 
             player.transform.position = new Vector3(0, 0, 200);
             Steps(100);
             Assert.Contains(Children(seed), c => c.localScale.x < 1);
             Steps(200);
-            Assert.Empty(TerreHaute.dropdick);
+            Assert.Empty(TerreHaute.sectors);
             Assert.Equal(0, seed.childCount);
         }
 
@@ -143,14 +143,14 @@ namespace Fractal.Map.Tests
         {
             Load();
             Steps(2);
-            var seed = TerreHaute.dropdick[Vector3Int.zero].transform;
+            var seed = TerreHaute.sectors[Vector3Int.zero].transform;
             while (seed.childCount < 216) Steps(1);
             Steps(5);
-            Assert.Contains(TerreHaute.dropdick.Values, s => s.transform.childCount == 0);
+            Assert.Contains(TerreHaute.sectors.Values, s => s.transform.childCount == 0);
 
             player.transform.position = new Vector3(0, 0, 200);
             Steps(300);
-            Assert.Empty(TerreHaute.dropdick);
+            Assert.Empty(TerreHaute.sectors);
             Assert.Null(GameObject.Find("Constable(Clone)"));
         }
     }
