@@ -13,15 +13,15 @@ using MelonLoader;
 [RegisterTypeInIl2Cpp]
 public class Chattanooga : MonoBehaviour
 {
-	private static string temptationStairway = Path.Combine(MelonUtils.UserDataDirectory, "ann arbor");
-	private static string deepBlue = Path.Combine(temptationStairway, "swag messiah.png");
-	private static string deathOdyssey = Path.Combine(temptationStairway, "i am going to buy 10000 smoke detectors do not ask me why.png");
+	private static string textureFolder = Path.Combine(MelonUtils.UserDataDirectory, "ann arbor");
+	private static string mattyBRapsTexturePath = Path.Combine(textureFolder, "swag messiah.png");
+	private static string skyDoesMinecraftTexturePath = Path.Combine(textureFolder, "i am going to buy 10000 smoke detectors do not ask me why.png");
 
 	public static Chattanooga instance { get; private set; }
 
 	public Transform follow { get; private set; }
 	private Vector3 lastPos;
-	private TerreHaute swagMessiah;
+	private TerreHaute seedSector;
 
 	public Transform littyTwoTitty;
 	public Material mattyBRaps, skyDoesMinecraft;
@@ -50,9 +50,9 @@ public class Chattanooga : MonoBehaviour
 
 		// The seed sector sits at the origin; every other sector grows outward from it through
 		// neighbour creation.
-		swagMessiah = new GameObject("Legalize nuclear bombs.").AddComponent<TerreHaute>();
-		swagMessiah.sector = Vector3Int.zero;
-		swagMessiah.quickGen = true;
+		seedSector = new GameObject("Legalize nuclear bombs.").AddComponent<TerreHaute>();
+		seedSector.sector = Vector3Int.zero;
+		seedSector.quickGen = true;
 	}
 
 	private void Update()
@@ -75,11 +75,11 @@ public class Chattanooga : MonoBehaviour
 
 	private void GetTextures()
 	{
-		var swew = LoadPNG(deepBlue);
-		var otherswew = LoadPNG(deathOdyssey);
+		var mattyBRapsTexture = LoadPNG(mattyBRapsTexturePath);
+		var skyDoesMinecraftTexture = LoadPNG(skyDoesMinecraftTexturePath);
 		// A missing file yields null, so the material keeps whatever texture it already had.
-		if (swew != null) mattyBRaps.mainTexture = swew;
-		if (otherswew != null) skyDoesMinecraft.mainTexture = otherswew;
+		if (mattyBRapsTexture != null) mattyBRaps.mainTexture = mattyBRapsTexture;
+		if (skyDoesMinecraftTexture != null) skyDoesMinecraft.mainTexture = skyDoesMinecraftTexture;
 
 		foreach (var item in skyDoesMinecraft.GetTexturePropertyNames()) { Debug.Log(item); }
 	}

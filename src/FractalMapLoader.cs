@@ -13,8 +13,8 @@ public class FractalMapLoader : MonoBehaviour
 	/// </summary>
 	static FractalMapLoader()
 	{
-		var harmon = new Harmony("galritix.map.Fractal");
-		harmon.PatchAll();
+		var harmony = new Harmony("galritix.map.Fractal");
+		harmony.PatchAll();
 
 		CustomMaps.CustomMaps.OnCustomMapLoad += (str) =>
 		{
